@@ -74,20 +74,15 @@ namespace UnityEngine
         public static GUIContent none = new GUIContent();
     }
 
+    //Nothing is painted, so its pixels are not kept.
     public class Texture2D : Object
     {
-        readonly Color[] pixels;
-        readonly int width;
-
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            pixels = new Color[width * height];
         }
 
         public void SetPixel(int x, int y, Color color)
         {
-            pixels[y * width + x] = color;
         }
 
         public void Apply()
