@@ -1,6 +1,6 @@
+using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using MelmeRa.Player;
@@ -24,6 +24,16 @@ namespace MelmeRa.Tests
             Assert.Equal(Application.persistentDataPath + "/mcsdkdata/multicube/MelmeRa.xml", MergeMultiTargetCore.DataSet);
             Assert.Equal(Scaled(Resource("MelmeRa.xml"), "0.072", "0.036"), File.ReadAllText(MergeMultiTargetCore.DataSet));
             Assert.Equal(Resource("MelmeRaDat.bytes"), File.ReadAllText(Application.persistentDataPath + "/mcsdkdata/multicube/MelmeRa.dat"));
+        }
+
+        [Fact]
+        public void TheDatasetIsScaledWithAPointWhateverTheLocale()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Program.LoadScene0();
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal(Scaled(Resource("MelmeRa.xml"), "0.072", "0.036"), File.ReadAllText(MergeMultiTargetCore.DataSet));
         }
 
         [Fact]
@@ -71,7 +81,7 @@ namespace MelmeRa.Tests
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
             Program.LoadScene0();
             Frames(1);
-            HttpClient.DefaultProxy = new WebProxy(servers.Urls.First());
+            HttpClient.DefaultProxy = proxy;
             Frames(2, 149.9f);
             Assert.Equal("", MergeUtility.GetString("MergeMultiTargetVersion"));
             Frames(1, 1f);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using MelmeRa.Player;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -18,6 +19,7 @@ namespace MelmeRa.Tests
     public abstract class SceneTest
     {
         protected static readonly WebApplication servers = StartServers();
+        protected static readonly WebProxy proxy = new WebProxy("http://" + new Uri(servers.Urls.First()).Authority);
         static readonly Dictionary<string, string> confData = (Dictionary<string, string>)typeof(MergeConf).GetField("confData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         static readonly Dictionary<string, string> builtInConf = new Dictionary<string, string>(confData);
         protected readonly StringWriter output = new StringWriter();
@@ -35,17 +37,22 @@ namespace MelmeRa.Tests
             Program.developmentKey = "";
             Program.cubeScaleFactor = 0.072f;
             Program.Setup(Path.Combine(Path.GetTempPath(), "MelmeRa.Tests", Guid.NewGuid().ToString("N")));
-            HttpClient.DefaultProxy = new WebProxy(servers.Urls.First());
+            HttpClient.DefaultProxy = proxy;
             ResetConf();
             Console.SetOut(output);
         }
 
+        //The process trusts the servers' certificate through SSL_CERT_FILE, as the README's start does.
         static WebApplication StartServers()
         {
+            setenv("SSL_CERT_FILE", Path.Combine(AppContext.BaseDirectory, "servers.pem"), 1);
             WebApplication app = Servers.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
             app.StartAsync().Wait();
             return app;
         }
+
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
 
         //MergeConf's data as a new process has it.
         protected static void ResetConf()

@@ -22,7 +22,7 @@ namespace MelmeRa
 
         private static string confName = "MCSDK";
 
-        static string URL_Com = "http://conf.example/check?ConfName=" + confName;
+        static string URL_Com = "https://conf.example/check?ConfName=" + confName;
 
 
         void Awake()

@@ -8,7 +8,7 @@ namespace MelmeRa
 {
     public class MergeMultiTargetCore : MonoBehaviour
     {
-        private string URL_Com = "http://toolverification.example/MCSDK/MULTICUBE/";
+        private string URL_Com = "https://toolverification.example/MCSDK/MULTICUBE/";
         private string currVersion = "";
         private string newVersion = "";
         [HideInInspector]
@@ -103,8 +103,8 @@ namespace MelmeRa
             string END = "\"/>";
             string size = ExtractString(XMLData, START, END);
 
-            XMLData = XMLData.Replace(START + size + END, START + NorvaRen.CubeScaleFactor.ToString() + " " + NorvaRen.CubeScaleFactor.ToString() + END);
-            string halfMCScale = (NorvaRen.CubeScaleFactor / 2f).ToString();
+            XMLData = XMLData.Replace(START + size + END, START + NorvaRen.CubeScaleFactor.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + NorvaRen.CubeScaleFactor.ToString(System.Globalization.CultureInfo.InvariantCulture) + END);
+            string halfMCScale = (NorvaRen.CubeScaleFactor / 2f).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             START = ".Left\" translation=\"-";
             END = " 0 0\" rotation";

@@ -40,7 +40,7 @@ namespace MelmeRa
 
         #region FOR UPDATE
         List<HeadsetsButtonData> allHeadsets = new List<HeadsetsButtonData>();
-        string URL_Com = "http://toolverification.example/MCSDK/HEADSETS2/";
+        string URL_Com = "https://toolverification.example/MCSDK/HEADSETS2/";
 
         string PATH_HeadsetThumbFile = "/mcsdkdata/headset/thumb/";
         string PATH_HeadsetConfFile = "/mcsdkdata/headset/conf/";
@@ -71,7 +71,7 @@ namespace MelmeRa
                 if (NorvaRen.instance.debugMode)
                 {
                     Debug.LogWarning("Set To Debug mode");
-                    URL_Com = "http://toolverification.example/MCSDK/HEADSETS2_Debug/";
+                    URL_Com = "https://toolverification.example/MCSDK/HEADSETS2_Debug/";
                 }
                 else
                 {
@@ -275,7 +275,7 @@ namespace MelmeRa
                 RemoveUnsupport(new List<string>(cmdLine));
                 for (int j = 0; j < cmdLine.Length; j++)
                 {
-                    if (cmdLine[j] != "")
+                    if (cmdLine[j] != "" && cmdLine[j] == Path.GetFileName(cmdLine[j])) //a headset name, not a path
                     {
                         webAction = "?action=file&arg=" + cmdLine[j] + ".thumb";
                         WWW mywww2 = new WWW(URL_Com + webAction);
