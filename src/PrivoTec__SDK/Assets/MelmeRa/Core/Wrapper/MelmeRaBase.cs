@@ -45,18 +45,18 @@ namespace MelmeRa
 
         public void AdjustLense()
         {
-            float fullEffectiveDistanceForTwoLense = (float)5.2;
+            float fullEffectiveDistanceForTwoLense = MergeUtility.DEFAULT_LENS_POS;
 
             float adjustment = 0;
 
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                adjustment = MergeUtility.GetAdjustment((float)10.4);
+                adjustment = MergeUtility.GetAdjustment(MergeUtility.IPHONE_WIDTH);
                 SetBothCameraPosition(fullEffectiveDistanceForTwoLense - adjustment);
             }
             else if (Application.platform == RuntimePlatform.Android)
             {
-                adjustment = MergeUtility.GetAdjustment((float)11.2);
+                adjustment = MergeUtility.GetAdjustment(MergeUtility.ANDROID_WIDTH);
                 SetBothCameraPosition(fullEffectiveDistanceForTwoLense - adjustment);
             }
             else
