@@ -269,9 +269,7 @@ namespace MelmeRa
 
             if (String.IsNullOrEmpty(mywww.error))
             {
-                string returnString = mywww.text;
-
-                string[] cmdLine = returnString.Split(','); //Expect Return in "A,B,C,D"
+                string[] cmdLine = mywww.text.Split(','); //Expect Return in "A,B,C,D"
                 RemoveUnsupport(new List<string>(cmdLine));
                 for (int j = 0; j < cmdLine.Length; j++)
                 {
@@ -355,8 +353,7 @@ namespace MelmeRa
 
         HeadsetsConfigurationData WhichToUse(HeadsetsConfigurationDataList dataListTemp)
         {
-            HeadsetsConfigurationData dataTemp = new HeadsetsConfigurationData();
-            dataTemp = dataListTemp.headsetList[0]; //by Default its First One.
+            HeadsetsConfigurationData dataTemp = dataListTemp.headsetList[0]; //by Default its First One.
 
             foreach (HeadsetsConfigurationData data in dataListTemp.headsetList)
             {

@@ -185,9 +185,7 @@ namespace MelmeRa
 
         IEnumerator CheckUpdate()
         {
-            int nextCheckTime = System.DateTime.Now.Year * 1000000 % 100000000 + System.DateTime.Now.Month * 10000 + System.DateTime.Now.Day * 100 + System.DateTime.Now.Hour;
-
-            currentTime = nextCheckTime;
+            currentTime = System.DateTime.Now.Year * 1000000 % 100000000 + System.DateTime.Now.Month * 10000 + System.DateTime.Now.Day * 100 + System.DateTime.Now.Hour;
 
             int lastCheckTime = MergeUtility.GetInt("MergeTargetCoreCheckTime");
 
@@ -303,7 +301,7 @@ namespace MelmeRa
 
         void DeleteAll()
         {
-            GameObject[] objects = FindObjectsOfType<GameObject>() as GameObject[];
+            GameObject[] objects = FindObjectsOfType<GameObject>();
             foreach (GameObject obj in objects)
             {
                 Destroy(obj);
