@@ -237,7 +237,7 @@ namespace MelmeRa
         }
 
         //delete file on local that not exist on server. (Remove Unsupport)
-        void RemoveUnsupport(List<string> strArray)
+        void RemoveUnsupport(List<string> headsetNames)
         {
             string selectPath = Application.persistentDataPath + PATH_HeadsetThumbFile;
             DirectoryInfo dir = new DirectoryInfo(selectPath);
@@ -246,7 +246,7 @@ namespace MelmeRa
             foreach (FileInfo f in info)
             {
                 string name = f.Name.Replace(".thumb", null);
-                if (!strArray.Contains(name))
+                if (!headsetNames.Contains(name))
                 {
                     File.Delete(Application.persistentDataPath + PATH_HeadsetThumbFile + f.Name);
 
@@ -269,26 +269,26 @@ namespace MelmeRa
 
             if (String.IsNullOrEmpty(mywww.error))
             {
-                string[] cmdLine = mywww.text.Split(','); //Expect Return in "A,B,C,D"
-                RemoveUnsupport(new List<string>(cmdLine));
-                for (int j = 0; j < cmdLine.Length; j++)
+                string[] headsetNames = mywww.text.Split(','); //Expect Return in "A,B,C,D"
+                RemoveUnsupport(new List<string>(headsetNames));
+                for (int j = 0; j < headsetNames.Length; j++)
                 {
-                    if (cmdLine[j] != "" && cmdLine[j] == Path.GetFileName(cmdLine[j])) //a headset name, not a path
+                    if (headsetNames[j] != "" && headsetNames[j] == Path.GetFileName(headsetNames[j])) //a headset name, not a path
                     {
-                        webAction = "?action=file&arg=" + cmdLine[j] + ".thumb";
+                        webAction = "?action=file&arg=" + headsetNames[j] + ".thumb";
                         WWW mywww2 = new WWW(URL_Com + webAction);
                         yield return mywww2;
                         if (String.IsNullOrEmpty(mywww2.error))
                         {
 
-                            webAction = "?action=file&arg=" + cmdLine[j] + ".conf";
+                            webAction = "?action=file&arg=" + headsetNames[j] + ".conf";
                             WWW mywww3 = new WWW(URL_Com + webAction);
                             yield return mywww3;
                             if (String.IsNullOrEmpty(mywww3.error))
                             {
                                 if (mywww3.text != "none")
-                                    File.WriteAllBytes(Application.persistentDataPath + PATH_HeadsetConfFile + cmdLine[j] + ".conf", mywww3.bytes);
-                                File.WriteAllBytes(Application.persistentDataPath + PATH_HeadsetThumbFile + cmdLine[j] + ".thumb", mywww2.bytes);
+                                    File.WriteAllBytes(Application.persistentDataPath + PATH_HeadsetConfFile + headsetNames[j] + ".conf", mywww3.bytes);
+                                File.WriteAllBytes(Application.persistentDataPath + PATH_HeadsetThumbFile + headsetNames[j] + ".thumb", mywww2.bytes);
 
                                 mywww2.Dispose();
                                 mywww3.Dispose();
@@ -342,8 +342,8 @@ namespace MelmeRa
         {
             if (File.Exists(Application.persistentDataPath + PATH_HeadsetConfFile + name + ".conf"))
             {
-                string provider = File.ReadAllText(Application.persistentDataPath + PATH_HeadsetConfFile + name + ".conf");
-                return WhichToUse(JsonUtility.FromJson<HeadsetsConfigurationDataList>(provider));
+                string confJson = File.ReadAllText(Application.persistentDataPath + PATH_HeadsetConfFile + name + ".conf");
+                return WhichToUse(JsonUtility.FromJson<HeadsetsConfigurationDataList>(confJson));
             }
             else
             {
