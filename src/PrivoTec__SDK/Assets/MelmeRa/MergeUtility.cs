@@ -80,18 +80,18 @@ namespace MelmeRa  {
 			Vector2 dpi = GetDPI ();
 			Vector2 resolution = new Vector2 (Screen.width, Screen.height);
 
-			float xInch = (resolution.x / dpi.x) * INCH_TO_CM;
-			float yInch = (resolution.y / dpi.y) * INCH_TO_CM;
+			float xCm = (resolution.x / dpi.x) * INCH_TO_CM;
+			float yCm = (resolution.y / dpi.y) * INCH_TO_CM;
 
-			float length = Mathf.Sqrt (xInch * xInch + yInch * yInch);
+			float length = Mathf.Sqrt (xCm * xCm + yCm * yCm);
 			Vector3 desiredDimensions;
 
-			if (xInch >= yInch) {
-				desiredDimensions.x = xInch;  //length
-				desiredDimensions.y = yInch;  //height
+			if (xCm >= yCm) {
+				desiredDimensions.x = xCm;  //length
+				desiredDimensions.y = yCm;  //height
 			} else {
-				desiredDimensions.y = xInch;  //height
-				desiredDimensions.x = yInch;  //length
+				desiredDimensions.y = xCm;  //height
+				desiredDimensions.x = yCm;  //length
 			}
 			desiredDimensions.z = length;
 
