@@ -97,10 +97,10 @@ namespace MelmeRa
             cubeScaleFactor2 = cubeScaleFactorTp;
             MergeMultiTargetCore.UpdateScaleEditor(cubeScaleFactorTp);
 
-            GameObject mgmtsr = GameObject.Find("MergeMultiTargetScalerRoot");
-            if (mgmtsr != null)
+            GameObject scalerRoot = GameObject.Find("MergeMultiTargetScalerRoot");
+            if (scalerRoot != null)
             {
-                mgmtsr.transform.localScale = Vector3.one * cubeScaleFactor2;
+                scalerRoot.transform.localScale = Vector3.one * cubeScaleFactor2;
             }
         }
 
